@@ -242,8 +242,8 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment.OT
             catch (Exception ex)
             {
                 // The returned status says InvalidPaymentMethod, but the stored payout is
-                // untouched, and PayoutTransactionId stays 0, so the host cannot tell which payout
-                // failed.
+                // untouched.
+                result.PayoutTransactionId = transaction.ID;
                 result.IsSendSMS = false;
                 result.PaymentStatusId = (byte)PaymentStatus.InvalidPaymentMethod;
             }

@@ -95,7 +95,7 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment.OT.Tests
         }
 
         [Fact]
-        public async Task RefusedPayoutKeepsItsStoredRow()
+        public async Task RefusedPayoutIsReportedWithItsIdAndKeepsItsStoredRow()
         {
             AdapterResult result = await RunAsync(new[]
             {
@@ -104,6 +104,7 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment.OT.Tests
             }, DateTime.Today);
 
             ResultPayoutTransaction refused = Entries(result).Single(e => e.PaymentStatusId == (byte)PaymentStatus.InvalidPaymentMethod);
+            Assert.Equal(1, refused.PayoutTransactionId);
             Assert.False(refused.PaymentIsCompleted);
             JToken refusedRow = Stored("PayoutTransactions", 1);
             Assert.Equal((byte)PaymentStatus.PendingPayment, (byte)refusedRow["PaymentStatusId"]);
