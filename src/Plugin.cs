@@ -119,12 +119,11 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment.OT
                 }
 
 
-                // Seconds and Milliseconds are TimeSpan components, not totals; a 65.2 s stage
-                // logs as S:5 MS:200.
-                await unitOfWork.Logs.LogToDb(unitOfWork.Logs.SourceName ?? String.Empty, LogType.Info, $"Log Time Performance RDate0 S:{RDate0.Seconds} MS: {RDate0.Milliseconds}", String.Empty);
-                await unitOfWork.Logs.LogToDb(unitOfWork.Logs.SourceName ?? String.Empty, LogType.Info, $"Log Time Performance RDate1 S:{RDate1.Seconds} MS: {RDate1.Milliseconds}", String.Empty);
-                await unitOfWork.Logs.LogToDb(unitOfWork.Logs.SourceName ?? String.Empty, LogType.Info, $"Log Time Performance RDate2 S:{RDate2.Seconds} MS: {RDate2.Milliseconds}", String.Empty);
-                await unitOfWork.Logs.LogToDb(unitOfWork.Logs.SourceName ?? String.Empty, LogType.Info, $"Log Time Performance RDate3 S:{RDate3.Seconds} MS: {RDate3.Milliseconds}", String.Empty);
+                // Whole seconds and the millisecond component; a 65.2 s stage logs as S:65 MS:200.
+                await unitOfWork.Logs.LogToDb(unitOfWork.Logs.SourceName ?? String.Empty, LogType.Info, $"Log Time Performance RDate0 S:{(int)RDate0.TotalSeconds} MS: {RDate0.Milliseconds}", String.Empty);
+                await unitOfWork.Logs.LogToDb(unitOfWork.Logs.SourceName ?? String.Empty, LogType.Info, $"Log Time Performance RDate1 S:{(int)RDate1.TotalSeconds} MS: {RDate1.Milliseconds}", String.Empty);
+                await unitOfWork.Logs.LogToDb(unitOfWork.Logs.SourceName ?? String.Empty, LogType.Info, $"Log Time Performance RDate2 S:{(int)RDate2.TotalSeconds} MS: {RDate2.Milliseconds}", String.Empty);
+                await unitOfWork.Logs.LogToDb(unitOfWork.Logs.SourceName ?? String.Empty, LogType.Info, $"Log Time Performance RDate3 S:{(int)RDate3.TotalSeconds} MS: {RDate3.Milliseconds}", String.Empty);
 
                 var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(resultPayoutTransactions);
                 // Add throws if the host already placed this key in the bag, which then lands in
@@ -206,7 +205,7 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment.OT
                 await unitOfWork.PayoutTransactions.UpdateAsync(transaction);
                 var RDateDB_UpdateAsync = (DateTime.Now - RDateDB_UpdateAsync_S);
 
-                // Always true after line 160; it only gates the schema lookup.
+                // Always true after the status is set above; it gates the schema lookup and the SMS.
                 if (transaction.PaymentStatusId == (byte)PaymentStatus.PaymentCompleted)
                 {
                     try
@@ -218,9 +217,10 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment.OT
                         // clears IsSendSMS, it does not undo the payment.
                         Schema schema = unitOfWork.Schemas.GetSchemasIncludeBySchemaID(transaction.SchemaID.Value).Result;
 
-                        // Marks the notification as sent although no SMS call is made on this
-                        // path.
-                        result.IsSendSMS = true;
+                        result.IsSendSMS = await NotificationIntegration.SendSMS(transaction.DealerCode,
+                                                         transaction.Amount,
+                                                         cycleTransactionDate.ToShortDateString(),
+                                                         schema.NotificationID);
                         var RDatetmp3 = (DateTime.Now - RDatetmp3_S);
                     }
                     catch (Exception ex)
@@ -241,11 +241,13 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment.OT
             }
             catch (Exception ex)
             {
-                // The returned status says InvalidPaymentMethod, but the stored payout is
-                // untouched.
+                // A failure after the gateway paid, such as a failed update, is reported as paid;
+                // else the returned status says InvalidPaymentMethod. The error is the payload.
                 result.PayoutTransactionId = transaction.ID;
                 result.IsSendSMS = false;
-                result.PaymentStatusId = (byte)PaymentStatus.InvalidPaymentMethod;
+                result.PaymentStatusId = (byte)(paymentIsCompleted ? PaymentStatus.PaymentCompleted : PaymentStatus.InvalidPaymentMethod);
+                result.PaymentIsCompleted = paymentIsCompleted;
+                result.Payload = ex.Message;
             }
 
             return result;

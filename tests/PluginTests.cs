@@ -2,10 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Threading.Tasks;
 using AutoMapper;
 using EVBERO.CommissionEngine.Common.DataContract;
 using EVBERO.CommissionEngine.Domain.OT;
+using EVBERO.CommissionEngine.Persistence.Interfaces.OT;
+using EVBERO.CommissionEngine.Persistence.Interfaces.OT.Tables;
+using EVBERO.CommissionEngine.Persistence.Interfaces.OT.Tables.Data;
 using EVBERO.CommissionEngine.Persistence.OT;
 using EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment.OT;
 using EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment.OT.Dtos;
@@ -33,7 +37,40 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment.OT.Tests
             return new { ID = id, PaymentStatusId = (byte)status, CreatedDate = createdDate, CycleTransactionID = cycle, DealerCode = dealerCode, Amount = 12.5, SchemaID = 1, Payload = "earlier error" };
         }
 
-        private async Task<AdapterResult> RunAsync(object[] payouts, DateTime? firstCycleRunDateTime)
+        /// <summary>
+        /// The database with a payout update that throws, as when the store fails after the gateway paid.
+        /// </summary>
+        private class FailingPayoutUpdates : IUnitOfWork, IPayoutTransactionRepository
+        {
+            private readonly JsonFileUnitOfWork store;
+
+            public FailingPayoutUpdates(JsonFileUnitOfWork store)
+            {
+                this.store = store;
+            }
+
+            public IPayoutTransactionRepository PayoutTransactions => this;
+            public ICycleTransactionRepository CycleTransactions => this.store;
+            public ISchemaRepository Schemas => this.store;
+            public ILogRepository Logs => this.store;
+
+            public Task CompleteAsync()
+            {
+                return this.store.CompleteAsync();
+            }
+
+            public Task<IReadOnlyList<PayoutTransaction>> ListAllAsync(Expression<Func<PayoutTransaction, bool>> predicate, params Expression<Func<PayoutTransaction, object>>[] includes)
+            {
+                return this.store.ListAllAsync(predicate, includes);
+            }
+
+            public Task UpdateAsync(PayoutTransaction payoutTransaction)
+            {
+                throw new IOException("Database is unavailable");
+            }
+        }
+
+        private async Task<AdapterResult> RunAsync(object[] payouts, DateTime? firstCycleRunDateTime, bool failPayoutUpdates = false)
         {
             File.WriteAllText(this.path, JsonConvert.SerializeObject(new
             {
@@ -41,7 +78,8 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment.OT.Tests
                 CycleTransactions = new[] { new { ID = 1, RunDateTime = firstCycleRunDateTime }, new { ID = 2, RunDateTime = (DateTime?)DateTime.Today } },
                 Schemas = new[] { new { ID = 1, Name = "Monthly" } }
             }));
-            IBasePluginAsync plugin = new Plugin(new JsonFileUnitOfWork(this.path), NullLogger<Plugin>.Instance, new MapperConfiguration(cfg => { }).CreateMapper());
+            JsonFileUnitOfWork store = new JsonFileUnitOfWork(this.path);
+            IBasePluginAsync plugin = new Plugin(failPayoutUpdates ? new FailingPayoutUpdates(store) : store, NullLogger<Plugin>.Instance, new MapperConfiguration(cfg => { }).CreateMapper());
             return await plugin.RunAsync(new DataBag<object>());
         }
 
@@ -110,6 +148,18 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment.OT.Tests
             Assert.Equal((byte)PaymentStatus.PendingPayment, (byte)refusedRow["PaymentStatusId"]);
             Assert.Equal("earlier error", (string)refusedRow["Payload"]);
             Assert.Equal((byte)PaymentStatus.PaymentCompleted, (byte)Stored("PayoutTransactions", 2)["PaymentStatusId"]);
+        }
+
+        [Fact]
+        public async Task PayoutWhoseStoreFailsAfterTheGatewayPaidIsReportedAsPaidWithTheError()
+        {
+            AdapterResult result = await RunAsync(new[] { Payout(1, PaymentStatus.PendingPayment, DateTime.Today) }, DateTime.Today, failPayoutUpdates: true);
+
+            ResultPayoutTransaction entry = Entries(result).Single();
+            Assert.Equal(1, entry.PayoutTransactionId);
+            Assert.Equal((byte)PaymentStatus.PaymentCompleted, entry.PaymentStatusId);
+            Assert.True(entry.PaymentIsCompleted);
+            Assert.Equal("Database is unavailable", entry.Payload);
         }
 
         [Fact]
