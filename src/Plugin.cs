@@ -91,15 +91,15 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment.OT
 
                 // Grouping lets the cycle row be read once per cycle instead of once per payout.
                 var groupedPayouts = needProcessingPayouts.GroupBy(p => p.CycleTransactionID);
-                foreach (var payment in groupedPayouts)
+                foreach (var cyclePayouts in groupedPayouts)
                 {
-                    List<PayoutTransaction> payoutTransactions = payment.ToList();
+                    List<PayoutTransaction> payoutTransactions = cyclePayouts.ToList();
 
-                    CycleTransaction CycleTransactions = await unitOfWork.CycleTransactions.GetByIdAsync(payment.Key);
+                    CycleTransaction cycleTransaction = await unitOfWork.CycleTransactions.GetByIdAsync(cyclePayouts.Key);
 
                     // Throws if the cycle has no RunDateTime, which fails the whole run rather
                     // than skipping that cycle.
-                    DateTime cycleTransactionDate = CycleTransactions.RunDateTime.Value.Date;
+                    DateTime cycleTransactionDate = cycleTransaction.RunDateTime.Value.Date;
                     DateTime RDate3_S = DateTime.Now;
                     foreach (PayoutTransaction transaction in payoutTransactions)
                     {
