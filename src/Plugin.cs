@@ -210,7 +210,7 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment.OT
                 {
                     try
                     {
-                        DateTime RDatetmp3_S = DateTime.Now;
+                        DateTime RDateSendSMS_S = DateTime.Now;
 
                         int msgLanguageId = 1;
                         // .Result blocks the async method on the schema read; a failure here only
@@ -221,7 +221,7 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment.OT
                                                          transaction.Amount,
                                                          cycleTransactionDate.ToShortDateString(),
                                                          schema.NotificationID);
-                        var RDatetmp3 = (DateTime.Now - RDatetmp3_S);
+                        var RDateSendSMS = (DateTime.Now - RDateSendSMS_S);
                     }
                     catch (Exception ex)
                     {
