@@ -441,7 +441,7 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment.OT
                                 // EvaluationResults loaded.
                                 string agent = string.Join(",", transaction.CommissionTransaction.EvaluationResults.Select(er => er.UpdatedBy).Distinct().ToList());
                                 // The cast truncates fractional amounts: 12.9 becomes 12 points.
-                                int responseCode = IntegrationPaymentGateway_AddPoints(agent, transaction.DealerCode, transaction.SalesPersonCode, (int)transaction.Amount, transaction.ID.ToString()); ;
+                                int responseCode = IntegrationPaymentGateway_AddPoints(agent, transaction.DealerCode, transaction.SalesPersonCode, (int)transaction.Amount, transaction.ID.ToString());
 
                                 if (responseCode == 0)  //response 0 for success
                                 {
