@@ -49,10 +49,10 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment.OT
         {
             // Zero-length TimeSpans so that any stage that never runs, such as an empty payout
             // list, still logs 0 seconds.
-            var RDate0 = DateTime.Now - DateTime.Now;
-            var RDate1 = DateTime.Now - DateTime.Now;
-            var RDate2 = DateTime.Now - DateTime.Now;
-            var RDate3 = DateTime.Now - DateTime.Now;
+            var RDate0 = TimeSpan.Zero;
+            var RDate1 = TimeSpan.Zero;
+            var RDate2 = TimeSpan.Zero;
+            var RDate3 = TimeSpan.Zero;
 
 
             var result = new AdapterResult();
